@@ -47,7 +47,7 @@ public static class Host {
         Make("Background").AddComponent<BackgroundManager>();
         var pupu = Make("Pupu");
         pupu.transform.position = new Vector3(540, 960, 0);
-        pupu.AddComponent<BoxCollider2D>().size = new Vector2(500, 800);
+        pupu.AddComponent<Collider2D>().size = new Vector2(500, 800);
         var puppet = pupu.AddComponent<PuppetManager>();
         puppet.TargetsPositionY = new List<float> { 20, 340, 45, 315 };
         Make("Face", pupu.transform).AddComponent<Animator>();

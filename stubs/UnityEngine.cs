@@ -75,13 +75,9 @@ public class GameObject : Object {
 
     public void SetActive(bool value) { activeSelf = value; }
 
-    public static GameObject Find(string name) {
-        return Engine.objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
-    }
+    public static GameObject Find(string name) => Engine.Active.FirstOrDefault(o => o.name == name);
 
-    public static GameObject[] FindGameObjectsWithTag(string tag) {
-        return Engine.objects.Where(o => o.tag == tag && o.activeInHierarchy).ToArray();
-    }
+    public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Active.Where(o => o.tag == tag).ToArray();
 }
 
 public class Component : Object {
@@ -154,6 +150,7 @@ public static class Engine {
     internal static readonly List<GameObject> objects = new List<GameObject>();
     internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
     internal static string sceneToLoad;
+    internal static IEnumerable<GameObject> Active => objects.Where(o => o.activeInHierarchy).ToList();
     // Builds the named scene's objects; set by the host.
     public static Action<string> SceneBuilder;
 
@@ -176,8 +173,7 @@ public static class Engine {
             SceneBuilder?.Invoke(sceneToLoad);
             sceneToLoad = null;
         }
-        var behaviours = objects.Where(o => o.activeInHierarchy)
-            .SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+        var behaviours = Active.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
         foreach (var behaviour in behaviours.Where(b => !b.started)) {
             behaviour.started = true;
             if (Call(behaviour, "Start") is IEnumerator routine) behaviour.StartCoroutine(routine);
@@ -260,8 +256,8 @@ public struct Vector3 {
 }
 
 public struct Color {
-    public float r, g, b, a;
-    public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
+    public float r, g, b;
+    public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; }
     public static Color yellow => new Color(1, 0.92f, 0.016f);
 }
 
@@ -291,15 +287,12 @@ public static class Random {
 
 // Screen pixels are world units.
 public class Camera : Component {
-    public static Camera main => Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null);
+    public static Camera main => Engine.Active.Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null);
     public Vector3 ScreenToWorldPoint(Vector3 position) => position;
 }
 
-public class Collider2D : Component {
-}
-
 // A box of size around its object's position.
-public class BoxCollider2D : Collider2D {
+public class Collider2D : Component {
     public Vector2 size;
 }
 
@@ -311,7 +304,7 @@ public struct RaycastHit2D {
 public static class Physics2D {
     // Hits the collider that holds the origin.
     public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) {
-        var hit = Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<BoxCollider2D>())
+        var hit = Engine.Active.Select(o => o.GetComponent<Collider2D>())
             .FirstOrDefault(c => c != null && Math.Abs(origin.x - c.transform.position.x) <= c.size.x / 2
                 && Math.Abs(origin.y - c.transform.position.y) <= c.size.y / 2);
         return new RaycastHit2D { collider = hit };
