@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -34,15 +33,10 @@ public abstract class Game : IDisposable {
 
     protected static float Head() => GameObject.Find("Pupu").transform.localEulerAngles.y;
 
-    // A 1 kHz sine at 44100 Hz.
-    protected static float[] Tone(int samples, float amplitude) {
-        return Enumerable.Range(0, samples).Select(i => amplitude * (float)Math.Sin(2 * Math.PI * 1000 * i / 44100)).ToArray();
-    }
-
     protected static void RecordAndStop() => Run("click ButtonRecord", "wait 4", "click ButtonRecord");
 
-    protected static string RecordAndSave(string name) {
+    protected static void RecordAndSave(string name) {
         RecordAndStop();
-        return Run("type " + name, "click ButtonSave");
+        Run("type " + name, "click ButtonSave");
     }
 }

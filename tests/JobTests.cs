@@ -100,7 +100,9 @@ public class JobTests : Game {
         Assert.Contains("talking False", Host.Screen());
 
         Run("wait 2");
-        Find<SpeechManager>("SpeechManager").Sounds[0].SetData(Tone(44100, 0.8f), 0);
+        // One second of a loud 1 kHz tone.
+        var tone = Enumerable.Range(0, 44100).Select(i => 0.8f * (float)System.Math.Sin(2 * System.Math.PI * 1000 * i / 44100));
+        Find<SpeechManager>("SpeechManager").Sounds[0].SetData(tone.ToArray(), 0);
         Assert.Contains("talking True", Run("tap 540 960"));
         Assert.Contains("talking False", Run("wait 1.2"));
     }
