@@ -108,15 +108,14 @@ public static class Host {
                 Input.mousePosition = new Vector3(x, y, 0);
                 Input.mouseDown = true;
                 break;
-            case "click" when ActiveButton(arg) != null:
-                ActiveButton(arg).onClick.Invoke();
+            case "click" when ActiveButton(arg) is Button button:
+                button.onClick.Invoke();
                 break;
-            case "play" when ItemButton(arg, false) != null:
-            case "delete" when ItemButton(arg, true) != null:
-                ItemButton(arg, words[0] == "delete").onClick.Invoke();
+            case "play" or "delete" when ItemButton(arg, words[0] == "delete") is Button itemButton:
+                itemButton.onClick.Invoke();
                 break;
-            case "type" when GameObject.Find("TextSave") != null:
-                GameObject.Find("TextSave").GetComponent<Text>().text = arg;
+            case "type" when GameObject.Find("TextSave") is GameObject textSave:
+                textSave.GetComponent<Text>().text = arg;
                 break;
             case "esc":
                 Input.keyDown = KeyCode.Escape;

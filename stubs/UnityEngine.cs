@@ -13,12 +13,14 @@ public class Object {
     public string name;
 
     public static GameObject Instantiate(GameObject original, Transform parent, bool worldPositionStays) {
-        return Copy(original, parent, original.name + "(Clone)");
+        var copy = Copy(original, parent);
+        copy.name += "(Clone)";
+        return copy;
     }
 
     // Copies the object with its children and their components.
-    static GameObject Copy(GameObject original, Transform parent, string name) {
-        var copy = new GameObject(name) { tag = original.tag, activeSelf = original.activeSelf };
+    static GameObject Copy(GameObject original, Transform parent) {
+        var copy = new GameObject(original.name) { tag = original.tag, activeSelf = original.activeSelf };
         copy.components.Clear();
         foreach (var component in original.components) {
             var clone = component.CopyTo(copy);
@@ -27,7 +29,7 @@ public class Object {
         }
         copy.transform.SetParent(parent);
         foreach (var child in original.transform.children.ToList()) {
-            Copy(child.gameObject, copy.transform, child.gameObject.name);
+            Copy(child.gameObject, copy.transform);
         }
         return copy;
     }
