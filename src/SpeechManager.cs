@@ -34,7 +34,7 @@ public class SpeechManager : MonoBehaviour {
 
     float initialAccValue;
     private bool popupOn = false;
-    private bool queueRecording, beep;
+    private bool queueRecording, beep, recording;
     public AudioClip BeepSound;
 
 
@@ -117,6 +117,10 @@ public class SpeechManager : MonoBehaviour {
                 }
             }
             else {
+                // A recording that ran out its 10 seconds is stopped as the button would.
+                if (recording) {
+                    Record();
+                }
                 btnRecord.GetComponentInChildren<Text>().text = "Record";
                 infoPro.text = currentSound.name;
 
@@ -157,6 +161,7 @@ public class SpeechManager : MonoBehaviour {
             // after 10 seconds. The timestamp name holds until Save renames it.
             newSound = Microphone.Start(string.Empty, false, 10, 44100);
             newSound.name = DateTime.Now + "!";
+            recording = true;
             pupu.GetComponent<PuppetManager>().ListenStart();
         }
 
@@ -260,7 +265,8 @@ public class SpeechManager : MonoBehaviour {
     private void Record() {
         // The same button stops the recording and opens the naming panel, or starts the 3 second
         // countdown.
-        if (Microphone.IsRecording(string.Empty)) {
+        if (recording) {
+            recording = false;
             Microphone.End(string.Empty);
             ToggleSavePanel();
 

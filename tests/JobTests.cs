@@ -123,6 +123,9 @@ public class JobTests : Game {
         Assert.Contains("record \"Record\" | list \"Sound List\" | save panel open", Run("click ButtonRecord"));
         Assert.Equal("", Find<Text>("TextSave").text);
         Assert.Equal(2, Regex.Matches(log.ToString(), "one shot: beep").Count);
+
+        // A recording that runs out its 10 seconds opens the panel by itself.
+        Assert.Contains("save panel open", Run("click ButtonCancel", "click ButtonRecord", "wait 13.1"));
     }
 
     [Fact]
