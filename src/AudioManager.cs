@@ -123,6 +123,6 @@ public class AudioManager : MonoBehaviour
     {
         //    get local path
 
-        return Application.persistentDataPath + "/lanvozo-" + clip.name;
+        return Application.persistentDataPath + "/lanvozo-" + string.Join("_", clip.name.Split(Path.GetInvalidFileNameChars()));
     }
 }
