@@ -14,16 +14,13 @@ public class PuppetManager : MonoBehaviour {
     private const float moveEverySeconds = 3f;
 
     void Start() {
-        StartCoroutine(onCoroutine());
+        StartCoroutine(RandomMoveLoop());
     }
 
     void Update() {
         if (isRotating) {
 
-            float fromPos = gameObject.transform.localEulerAngles.y;
-            float toPos = targetPositionY;
-
-            float rotDifference = CalcShortestRot(fromPos, toPos);
+            float rotDifference = CalcShortestRot(gameObject.transform.localEulerAngles.y, targetPositionY);
 
             // The step scales with the remaining angle, so the head eases in. It stops within 2
             // degrees.
@@ -72,7 +69,7 @@ public class PuppetManager : MonoBehaviour {
     /// <summary>
     /// Picks a new random target every 3 seconds unless the puppet is listening.
     /// </summary>
-    private IEnumerator onCoroutine() {
+    private IEnumerator RandomMoveLoop() {
         while (true) {
             if (!isListening) {
                 MoveToRandom();
