@@ -171,9 +171,8 @@ public class SpeechManager : MonoBehaviour {
             beep = false;
         }
 
-        float diff = BandVol(0, 10000);
         // The Talking threshold is the average spectrum level from 20 Hz to 10 kHz.
-        bool talking = (audio.isPlaying && diff > 0.0009);
+        bool talking = (audio.isPlaying && BandVol(0, 10000) > 0.0009);
         GameObject.Find("Face").GetComponent<Animator>().SetBool("Talking", talking);
     }
 
