@@ -19,7 +19,7 @@ public class AudioManager : MonoBehaviour
 {
     public static void SaveToDisk(AudioClip audioClip)
     {
-        // sample One: AudioClip Sample -> FileStream -> File Path.
+        // AudioClip Sample -> FileStream -> File Path.
         FileStream file = File.Create(GetPath(audioClip));
 
         AudioClipSample audioClipSample = new AudioClipSample();
